@@ -74,7 +74,8 @@ namespace ellero.ValheimMods.PlayerEnhancement
             // Patches every HarmonyPatch class in this assembly, including the nested classes
             // below. The fall damage and wallride values are read here once and written into the
             // patched code.
-            harmony = Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), PluginInfo.PLUGIN_ID);
+            harmony = new Harmony(PluginInfo.PLUGIN_ID);
+            harmony.PatchAll(Assembly.GetExecutingAssembly());
 
             HarmonyDebugUtil.LogPatchedMethods(harmony);
         }
