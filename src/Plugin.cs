@@ -276,17 +276,17 @@ namespace ellero.ValheimMods.PlayerEnhancement
             /// that is not a torch, 2 for the unarmed fallback, and -1 otherwise. The right hand
             /// wins when both slots qualify.
             /// </summary>
-            static int GetCurrentWeaponCase(ItemDrop.ItemData a, ItemDrop.ItemData b, ItemDrop c)
+            static int GetCurrentWeaponCase(ItemDrop.ItemData rightItem, ItemDrop.ItemData leftItem, ItemDrop unarmedWeapon)
             {
-                if (a != null && a.IsWeapon())
+                if (rightItem != null && rightItem.IsWeapon())
                 {
                     return 0;
                 }
-                else if (b != null && b.IsWeapon() && (b.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Torch))
+                else if (leftItem != null && leftItem.IsWeapon() && (leftItem.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Torch))
                 {
                     return 1;
                 }
-                else if (c)
+                else if (unarmedWeapon)
                 {
                     return 2;
                 }
@@ -297,14 +297,14 @@ namespace ellero.ValheimMods.PlayerEnhancement
             /// Damage, force and stagger all scale by the damage setting. For example, an attack
             /// damage multiplier of 1.5 with the setting at 2 becomes 3.0 for this attack.
             /// </summary>
-            static State ApplyMultipliers(ref ItemDrop.ItemData itemData, int c)
+            static State ApplyMultipliers(ref ItemDrop.ItemData itemData, int _case)
             {
                 State state = new State
                 {
                     m_damageMultiplier = itemData.m_shared.m_attack.m_damageMultiplier,
                     m_forceMultiplier = itemData.m_shared.m_attack.m_forceMultiplier,
                     m_staggerMultiplier = itemData.m_shared.m_attack.m_staggerMultiplier,
-                    __case = c
+                    __case = _case
                 };
                 itemData.m_shared.m_attack.m_damageMultiplier *= generalDamageMultiplier.Value;
                 itemData.m_shared.m_attack.m_forceMultiplier *= generalDamageMultiplier.Value;
