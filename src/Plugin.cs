@@ -86,8 +86,7 @@ namespace ellero.ValheimMods.PlayerEnhancement
         /// </summary>
         private string [] ResetRequiredTags()
         {
-            string[]  t = { "reset" } ;
-            return t;
+            return new string[] { "reset" };
         }
 
         /// <summary>
